@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class MHSerialMsgBill
+{
+    public static void Bill(string a)
+    {
+    }
+}

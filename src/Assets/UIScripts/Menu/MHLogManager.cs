@@ -30,7 +30,7 @@ public static class MHLogManager
     {
         if(rth != null)
         {
-            rth.Abort();
+            rth.Join();
             rth = null;
         }
 

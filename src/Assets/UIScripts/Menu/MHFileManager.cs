@@ -548,7 +548,7 @@ public class MHFileManager
         {
             if (ExistsFile(PathForDocumentsFile("Output/level")))
             {
-                level = SingletonA<MHJsonParser>.Instance.parse(File.ReadAllText(PathForDocumentsFile("Output/level")));
+                level = SingletonA<MHJsonParser>.Instance.parse(Read(PathForDocumentsFile("Output/level")));
                 m_Level = (JsonArrayCollection)((JsonObjectCollection)level)["level"];
             }
             else

@@ -93,7 +93,7 @@ public class CustomInputField : MonoBehaviour
             {
                 if (!string.IsNullOrEmpty(bufferCho) && !string.IsNullOrEmpty(bufferJung))
                 {
-                    if (string.IsNullOrEmpty(bufferJong))
+                    if (string.IsNullOrEmpty(bufferJong) && GetJongIndex(jamoInput) > 0)
                     {
                       
                         bufferJong = jamoInput;
@@ -235,6 +235,7 @@ public class CustomInputField : MonoBehaviour
                 case '\r':
                     if (submitOnEnter)
                     {
+                        Submit();
                     }
                     break;
 

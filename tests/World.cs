@@ -38,6 +38,7 @@ public abstract class WorldTest : IDisposable
         MHSerialInterface.bIsSeriaPort = false;
         MHSerialInterface.strMachineID = MHSerialInterface.userID = "";
         MHSerialMsgSensor.temp = 0;
+        MHSerialMsgSensor.nDevVer = 0;
 
         Dir = Path.Combine(Path.GetTempPath(), "cabinet-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Dir);
@@ -59,6 +60,14 @@ public abstract class WorldTest : IDisposable
     protected static void Steps(float seconds, float step = 0.05f)
     {
         for (float t = 0; t < seconds; t += step) EngineHost.Step(step);
+    }
+
+    /// <summary>Puts the launcher's sensor-math DLL where NewMath (MHMath.cs) looks for it, under the working folder.</summary>
+    protected static void InstallSensorDll()
+    {
+        const string folder = @"C:\\FentaDor\\Fentador\\Launcher\\Output\\Sensor_dll";
+        Directory.CreateDirectory(folder);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "NewMath.dll"), Path.Combine(folder, "NewMath.dll"), true);
     }
 
     /// <summary>MHSerial's reader thread spins until released: release it before the world is thrown away.</summary>

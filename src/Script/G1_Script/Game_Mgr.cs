@@ -99,6 +99,7 @@ public class Game_Mgr : MonoBehaviour
 
         SingletonA<MHAlwaysOnTop>.Instance.BringWindowToTop();
         Singleton<MHSerialInterface>.Instance.StartA();
+        Singleton<NativeInternaluart>.Instance.StartA();
         Singleton<MHSerialInterface>.Instance.SetCallbackTouchEnded(OnClickEvent);
         Singleton<MHSerialInterface>.Instance.SetCallbackKeypadBegan(OnArcadePush);
 
@@ -116,6 +117,7 @@ public class Game_Mgr : MonoBehaviour
         UserID_Checking();
 
         StartCoroutine(SeriaPortCheking());
+        StartCoroutine(FullScreenCheck());
 
         LoadAllPlayData();
     }

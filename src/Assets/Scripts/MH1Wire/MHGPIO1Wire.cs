@@ -29,6 +29,9 @@ public class GPIO1Wire : MonoBehaviour {
     
     public void StartA()
     {
+        nu = new AndroidJavaClass("com.fentador.smt.GPIO1Wire");
+        GPIO1WireInit();
+        Connect();
     }
 
     public void GPIO1WireInit()

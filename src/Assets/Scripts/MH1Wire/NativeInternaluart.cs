@@ -21,6 +21,8 @@ public class NativeInternaluart : Singleton<NativeInternaluart>
         if ( Application.platform == RuntimePlatform.Android )
         {
             Debug.Log("Run NativeInternaluart");
+            nu = new AndroidJavaClass("com.fentador.smt.NativeInternaluart");
+            LoadLibrary();
             ComPortInit();
         }
     }
@@ -199,6 +201,7 @@ public class NativeInternaluart : Singleton<NativeInternaluart>
     
     public void Connect()
     {
+        ComPortInit();
     }
 
     public void Disconnect()

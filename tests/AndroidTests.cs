@@ -29,7 +29,7 @@ public class AndroidTests : WorldTest
     [Fact]
     public void CabinetStartOpensTheUartAndAsksTheBoardForItsKey()
     {
-        InstallSensorDll();
+        CabinetScene.InstallNewMath();
         var game = new GameObject("Game_Mgr").AddComponent<Game_Mgr>();
         game.Page_Load = new GameObject("Page_Load");
         var uart = Singleton<NativeInternaluart>.Instance;
@@ -50,7 +50,7 @@ public class AndroidTests : WorldTest
     [Fact]
     public void UartTellsKeypadMessagesAndFramesSingleCharacters()
     {
-        InstallSensorDll();
+        CabinetScene.InstallNewMath();
         var keys = new System.Collections.Generic.List<string>();
         Singleton<MHSerialInterface>.Instance.StartA();
         Singleton<MHSerialInterface>.Instance.SetCallbackKeypadBegan(k => keys.Add(k));

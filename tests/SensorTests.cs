@@ -12,7 +12,7 @@ public class SensorTests : WorldTest
 
     void StartSerial()
     {
-        InstallSensorDll();
+        CabinetScene.InstallNewMath();
         MHLogManager.LoadLog();
         var serial = Singleton<MHSerialInterface>.Instance;
         serial.StartA();

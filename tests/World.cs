@@ -62,14 +62,6 @@ public abstract class WorldTest : IDisposable
         for (float t = 0; t < seconds; t += step) EngineHost.Step(step);
     }
 
-    /// <summary>Puts the launcher's sensor-math DLL where NewMath (MHMath.cs) looks for it, under the working folder.</summary>
-    protected static void InstallSensorDll()
-    {
-        const string folder = @"C:\\FentaDor\\Fentador\\Launcher\\Output\\Sensor_dll";
-        Directory.CreateDirectory(folder);
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "NewMath.dll"), Path.Combine(folder, "NewMath.dll"), true);
-    }
-
     /// <summary>MHSerial's reader thread spins until released: release it before the world is thrown away.</summary>
     static void ReleaseSerial()
     {

@@ -219,7 +219,7 @@ public class Dialog_Page : MonoBehaviour
             else if (obj.name.Contains("Btn_NotReady"))
             {
                 MoveButtonSelect((int)SELECTTAB.SELECTTAB_NotReady);
-                StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_Home));
+                StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_NotReady));
                 return;
             }
             else if (obj.name.Contains("Target_Check"))

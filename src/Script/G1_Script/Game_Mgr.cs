@@ -330,6 +330,13 @@ public class Game_Mgr : MonoBehaviour
             return;
         }
 
+        // Slide Menu
+        if (SlideMenu.gameObject.activeSelf)
+        {
+            SlideMenu.OnArcadePush(keys);
+            return;
+        }
+
         // Online Lobby
         if (Define.eNowGameState == Define.GAMESTATE.GAMESTATE_ONLINE_LOBBY && onlineLobbyUI != null)
         {

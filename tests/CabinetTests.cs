@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
@@ -136,16 +135,8 @@ public class CabinetTests : WorldTest, IDisposable
 
     static void Keypad(string key) { CabinetScene.Uart("{" + key + "}"); Wait(0.3f); }
 
-    /// <summary>The board's message for a shot at screen point (x, y up from the bottom): the sound's arrival times in µs
-    /// at the corner sensors C1 top-left, C2 bottom-left, C3 bottom-right, C4 top-right, from the bundled sensor config
-    /// (684.9 x 1217.6 mm over 1080 x 1920 px) at 0 °C.</summary>
-    static string Shot(float x, float y)
-    {
-        double mx = x * 684.9 / 1080, my = (1920 - y) * 1217.6 / 1920, c = 331.3 / 1000;
-        var d = new[] { (0.0, 0.0), (0.0, 1217.6), (684.9, 1217.6), (684.9, 0.0) }.Select(s => Math.Sqrt((mx - s.Item1) * (mx - s.Item1) + (my - s.Item2) * (my - s.Item2))).ToArray();
-        var t = d.Select(v => (int)Math.Round((v - d.Min()) / c)).ToArray();
-        return $"{{\"C1\":{t[0]},\"C2\":{t[1]},\"C3\":{t[2]},\"C4\":{t[3]}}}";
-    }
+    /// <summary>The board's message for a shot at screen point (x, y up from the bottom), at 0 °C.</summary>
+    static string Shot(float x, float y) => SensorTests.Shot(x, 1920 - y, 0);
     static void ShootAt(Component target, float dx = 0)
     {
         var p = target.transform.position;

@@ -18,8 +18,6 @@ public class PagesTests : WorldTest
     string Manual => Part("ManualText").GetComponent<Text>().text;
     static string Played(AudioSource s) => s.played ? s.played.name : null;
 
-    public PagesTests() => Define.bStopTimer = Define.bBtnRetry = false;
-
     void Build()
     {
         Application.platform = RuntimePlatform.Android;

@@ -31,6 +31,7 @@ public abstract class WorldTest : IDisposable
         queue.GetType().GetMethod("Clear").Invoke(queue, null);
         Define.eNowGameState = Define.eNewGameState = Define.GAMESTATE.GAMESTATE_NONE;
         Define.bSlide = Define.bStopSlide = Define.bDialog_Start = Define.bBtnReadyActive = Define.bTargetSet = Define.bUISound = false;
+        Define.bStopTimer = Define.bBtnRetry = false;
         Define.shooterData = null;
         Define.ShooterList_0_5m.Clear();
         Define.BulletList.Clear();

@@ -96,6 +96,18 @@ public class InputFieldTests : WorldTest
         Assert.EndsWith(" 아따", field.text);
     }
 
+    // 7: several jamo in one InputText call (as OnlineInputField.SetText passes them) compose after the text before
+    [Fact]
+    public void SeveralJamoInOneCall()
+    {
+        var field = Field();
+        Type(field, "ok ");
+        field.InputText("ㅂㅏㅂ");
+        Assert.Equal("ok 밥", field.text);
+        field.InputText(" ㄴㅏㅁㅜ");
+        Assert.Equal("ok 밥 나무", field.text);
+    }
+
     // 6 (unit): English and space commit the syllable; Backspace drops the syllable being composed, a lone vowel or one letter
     [Fact]
     public void EnglishSpaceAndBackspace()

@@ -87,7 +87,7 @@ public class CustomInputField : MonoBehaviour
                 continue;
             }
 
-            string jamoInput = t;
+            string jamoInput = c.ToString();
 
             if (IsChoseong(jamoInput))
             {

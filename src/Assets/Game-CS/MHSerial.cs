@@ -76,12 +76,15 @@ public class MHSerial
     }
     public int GetCheckPort( string portName )
     {
-        for (int i = m_listSerial.size - 1; i >= 0; i--)
+        lock (_lock)
         {
-            var serial = m_listSerial[i];
-            if (0 == serial.strPortName.CompareTo(portName))
+            for (int i = m_listSerial.size - 1; i >= 0; i--)
             {
-                return serial.nCheckPort;
+                var serial = m_listSerial[i];
+                if (0 == serial.strPortName.CompareTo(portName))
+                {
+                    return serial.nCheckPort;
+                }
             }
         }
         return -1;
@@ -89,14 +92,17 @@ public class MHSerial
 
     public bool IsActive( int nId )
     {
-        for (int i = m_listSerial.size - 1; i >= 0; i--)
+        lock (_lock)
         {
-            var serial = m_listSerial[i];
-            if (serial.nId == nId)
+            for (int i = m_listSerial.size - 1; i >= 0; i--)
             {
-                if (!serial.bClosing && 1 == serial.nCheckPort)
-                    return true;
-                break;
+                var serial = m_listSerial[i];
+                if (serial.nId == nId)
+                {
+                    if (!serial.bClosing && 1 == serial.nCheckPort)
+                        return true;
+                    break;
+                }
             }
         }
         return false;
@@ -104,22 +110,28 @@ public class MHSerial
 
     public int Find( int nId )
     {
-        for (int i = m_listSerial.size - 1; i >= 0; i--)
+        lock (_lock)
         {
-            if (m_listSerial[i].nId == nId)
-                return i;
+            for (int i = m_listSerial.size - 1; i >= 0; i--)
+            {
+                if (m_listSerial[i].nId == nId)
+                    return i;
+            }
         }
         return -1;
     }
 
     public int Find(string strPortName)
     {
-        for (int i = m_listSerial.size - 1; i >= 0; i--)
+        lock (_lock)
         {
-            var serial = m_listSerial[i];
-            if (0 == serial.strPortName.CompareTo(strPortName))
+            for (int i = m_listSerial.size - 1; i >= 0; i--)
             {
-                return i;
+                var serial = m_listSerial[i];
+                if (0 == serial.strPortName.CompareTo(strPortName))
+                {
+                    return i;
+                }
             }
         }
         return -1;
@@ -132,18 +144,24 @@ public class MHSerial
 
     public void CloseAll()
     {
-        for (int i = m_listSerial.size - 1; i >= 0; i--)
+        lock (_lock)
         {
-            Close(i);
+            for (int i = m_listSerial.size - 1; i >= 0; i--)
+            {
+                Close(i);
+            }
         }
     }
 
     public void ClosePort( string portName )
     {
-        int nn = Find(portName);
-        if (0 > nn)
-            return;
-        Close(nn);
+        lock (_lock)
+        {
+            int nn = Find(portName);
+            if (0 > nn)
+                return;
+            Close(nn);
+        }
     }
 
     public bool Open(string strPortName, int baudRate, Parity parity = Parity.None, int dataBits = 8, StopBits stopBits = StopBits.One)
@@ -184,16 +202,19 @@ public class MHSerial
     {
         if (cmd == null)
             return;
-        int nn = Find(portName);
-        if (0 > nn)
-            return;
-        var serial = m_listSerial[nn];
-        if (serial.bClosing)
-            return;
-        if (!serial.serialPort.IsOpen)
-            return;
+        lock (_lock)
+        {
+            int nn = Find(portName);
+            if (0 > nn)
+                return;
+            var serial = m_listSerial[nn];
+            if (serial.bClosing)
+                return;
+            if (!serial.serialPort.IsOpen)
+                return;
 
-        serial.serialPort.Write(cmd);
+            serial.serialPort.Write(cmd);
+        }
     }
 
     private void Run()
@@ -202,7 +223,6 @@ public class MHSerial
         int c = 0 ;
         var parser = new JsonTextParser();
         SSerial Serial;
-        StringBuilder strBuilder = new StringBuilder();
 
         while (m_bRunThread)
         {
@@ -213,19 +233,25 @@ public class MHSerial
             
             while(0 <= --n)
             {
-                Serial = m_listSerial[n];
+                lock (_lock)
+                {
+                    Serial = m_listSerial[n];
+                }
 
                 try
                 {
                     if (Serial.bClosing)
                     {
-                        if (Serial.serialPort != null)
+                        lock (_lock)
                         {
-                            Serial.serialPort.Close();
-                            Serial.serialPort.Dispose();
-                            Serial.serialPort = null;
+                            if (Serial.serialPort != null)
+                            {
+                                Serial.serialPort.Close();
+                                Serial.serialPort.Dispose();
+                                Serial.serialPort = null;
+                            }
+                            m_listSerial.RemoveAt(n);
                         }
-                        m_listSerial.RemoveAt(n);
                         continue;
                     }
 
@@ -236,19 +262,20 @@ public class MHSerial
                         continue;
 
                     c = Serial.serialPort.ReadByte();
-                    strBuilder.Append(Char.ConvertFromUtf32(c));
+                    Serial.strBuilder.Append(Char.ConvertFromUtf32(c));
 
-                    if (0 >= Serial.serialPort.BytesToRead)
+                    // 메시지는 '}' 로 끝난다 (조각으로 도착해도 끝까지 모아서 전달)
+                    if ('}' == c)
                     {
                         if (null != CallbackRecv)
                         {
-                            var msg = strBuilder.ToString();
+                            var msg = Serial.strBuilder.ToString();
                             msg = msg.Replace("\t", "");
                             msg = msg.Replace("\r", "");
                             msg = msg.Replace("\n", "");
                             CallbackRecv.Invoke(msg , Serial);
                         }
-                        strBuilder.Length = 0;
+                        Serial.strBuilder.Length = 0;
                     }
                 }
                 catch (Exception e)
@@ -261,7 +288,6 @@ public class MHSerial
             }
         }
 
-        strBuilder = null;
         n = m_listSerial.size;
         while (0 <= --n)
         {

@@ -83,6 +83,7 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
 
     public void Release( )
     {
+        StopAllCoroutines();   // StartA 가 다시 시작한다
         m_bActive = false;
         m_eStepOpen = ENUM_SERIAL_OPEN.End;
         if (m_serial != null)
@@ -286,7 +287,10 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
             SRecvSensor recv;
             recv.x = (float)xy[0];
             recv.y = (float)xy[1];
-            m_listRecvSensor.Enqueue(recv);
+            lock (m_listRecvSensor)
+            {
+                m_listRecvSensor.Enqueue(recv);
+            }
             if (MHSerialMsgSensor.nDevVer < 424)
             {
                 MHLogManager.AddDetection();
@@ -302,7 +306,10 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
                 return;
             SRecvKeypad recv;
             recv.keys = msg;
-            m_listRecvKeypad.Enqueue(recv);
+            lock (m_listRecvKeypad)
+            {
+                m_listRecvKeypad.Enqueue(recv);
+            }
         }
     }
 
@@ -378,9 +385,13 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
             yield return null;
             if (null == m_listRecvSensor)
                 continue;
-            if (0 == m_listRecvSensor.Count)
-                continue;
-            var recv = m_listRecvSensor.Dequeue();
+            SRecvSensor recv;
+            lock (m_listRecvSensor)
+            {
+                if (0 == m_listRecvSensor.Count)
+                    continue;
+                recv = m_listRecvSensor.Dequeue();
+            }
             if (CallbackTouchEnded != null)
                 CallbackTouchEnded(recv.x, recv.y , false);
         }
@@ -393,9 +404,13 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
             yield return null;
             if (null == m_listRecvKeypad)
                 continue;
-            if (0 == m_listRecvKeypad.Count)
-                continue;
-            var recv = m_listRecvKeypad.Dequeue();
+            SRecvKeypad recv;
+            lock (m_listRecvKeypad)
+            {
+                if (0 == m_listRecvKeypad.Count)
+                    continue;
+                recv = m_listRecvKeypad.Dequeue();
+            }
             if (CallbackKeypadBegan != null)
                 CallbackKeypadBegan(recv.keys);
         }

@@ -15,4 +15,6 @@ public class SSerial
     public System.IO.Ports.Parity parity;
     public int dataBits;
     public System.IO.Ports.StopBits stopBits;
+
+    public System.Text.StringBuilder strBuilder = new System.Text.StringBuilder();   // 포트별 수신 버퍼
 }

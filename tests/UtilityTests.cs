@@ -174,6 +174,18 @@ public class UtilityTests : WorldTest
             else Assert.True(objects[i] != null && images[i].color.a == 1f);
     }
 
+    // 26: an IEnumerators placed in the scene is the singleton; once its object is gone (the scene changed) the next call finds or makes another
+    [Fact]
+    public void SceneSingletonIsFoundAgainAfterItsObjectIsDestroyed()
+    {
+        var placed = new GameObject("IEnumerators").AddComponent<IEnumerators>();
+        Assert.Same(placed, Singleton<IEnumerators>.Instance);
+        UnityEngine.Object.Destroy(placed.gameObject);
+        EngineHost.Step(0.05f);
+        var again = Singleton<IEnumerators>.Instance;
+        Assert.True(again != null && again != placed);
+    }
+
     // 26: DelayButtonOnClick clicks 0.2 s later, and never a button that isn't interactable
     [Fact]
     public void DelayedClickHonoursInteractable()

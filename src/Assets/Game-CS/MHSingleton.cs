@@ -21,7 +21,6 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
                     if (!_bCreateSingleton)
                     {
                        
-                        _bCreateSingleton = true;
                         _instance = (T)FindObjectOfType(typeof(T));
                         if (FindObjectsOfType(typeof(T)).Length > 1)
                         {
@@ -30,6 +29,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 
                         if (_instance == null)
                         {
+                            _bCreateSingleton = true;
                             GameObject singleton = new GameObject();
                             _instance = singleton.AddComponent<T>();
                             singleton.name = "(singleton) " + typeof(T).ToString();

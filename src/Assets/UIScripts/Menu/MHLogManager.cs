@@ -13,7 +13,7 @@ public static class MHLogManager
     static JObject jObject;
 
     static Thread rth;
-    public static void BackgroundSave()
+    public static void BackgroundSave(string strLog)
     {
         string path = strPath + strCountFileName;
 
@@ -22,7 +22,7 @@ public static class MHLogManager
             Directory.CreateDirectory(strPath);
         }
 
-        File.WriteAllBytes(path, Singleton<LibAES256>.Instance.getEncryptBytes(jObject.ToString()));
+        File.WriteAllBytes(path, Singleton<LibAES256>.Instance.getEncryptBytes(strLog));
         UnityEngine.Debug.Log("thread save log file");
     }
 
@@ -34,7 +34,8 @@ public static class MHLogManager
             rth = null;
         }
 
-        rth = new Thread(BackgroundSave);
+        string strLog = jObject.ToString();   // 저장할 내용은 호출한 스레드에서 만든다
+        rth = new Thread(() => BackgroundSave(strLog));
         rth.Start();
     }
 

@@ -82,5 +82,12 @@ public class ConfigTests : WorldTest
         Encrypted.Write(@"C:\FentaDor\FentaDor\Launcher\Output\sensor_65", "{\"width\":800.5}");
         Assert.Equal(800.5, Warning.Instance.GetValueDouble("width"));
         Assert.Equal(65f, Define.eSmt_Inch);
+
+        // Save writes the sensor config back to the launcher's file it is read from, not over the setting's "config"
+        Warning.Instance.SetObjectValue("width", 900);
+        Warning.Instance.Save();
+        Fresh<Warning>();
+        Assert.Equal(900, Warning.Instance.GetValueInt("width"));
+        Assert.False(File.Exists(Dir + "/config"));
     }
 }

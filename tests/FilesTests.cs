@@ -61,7 +61,7 @@ public class FilesTests : WorldTest
 
         MHFileManager.WriteFile(sub, "Game.exe", new byte[] { 1, 2 });
         Assert.Equal(sub + "/Game.exe", MHFileManager.FindExeFile(sub));
-        Assert.Equal(sub + "/a.txt", MHFileManager.FindFile(sub, sub + "/a.txt"));
+        Assert.Equal(sub + "/a.txt", MHFileManager.FindFile(sub, "a.txt"));
 
         Assert.True(MHFileManager.MoveFile(sub + "/a.txt", sub + "/b.txt"));
         Assert.False(MHFileManager.MoveFile(sub + "/a.txt", sub + "/c.txt"));
@@ -95,7 +95,7 @@ public class FilesTests : WorldTest
     public void GameConfigFallbacks()
     {
         Func<string> first = () => P.GetArrayValue(P.GetJsonObject(MHFileManager.ReadGameConfig("level"), "level"), 0);
-        Encrypted.Write(Application.dataPath + @"\StreamingAssets\level", "{\"level\":[9]}");
+        Encrypted.Write(Application.dataPath + "/StreamingAssets/level", "{\"level\":[9]}");
         Assert.Equal("9", first());
         Assert.False(MHFileManager.CreateFile);
         Assert.True(File.Exists(Dir + "/Output/level"));

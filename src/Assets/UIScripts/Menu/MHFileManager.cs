@@ -107,7 +107,7 @@ public class MHFileManager
 
         foreach (string s in source)
         {
-            if (s.CompareTo(strFileName) == 0)
+            if (Path.GetFileName(s).CompareTo(strFileName) == 0)
             {
                 return s;
             }
@@ -393,7 +393,7 @@ public class MHFileManager
     {
         string Path = string.Empty;
         {
-            Path = string.Format("{0}\\StreamingAssets\\{1}", Application.dataPath, file);
+            Path = string.Format("{0}/StreamingAssets/{1}", Application.dataPath, file);
         }
         return Path;
     }

@@ -45,7 +45,7 @@ public class Warning : SingletonA<Warning>
 
     public void Save()
     {
-        MHFileManager.Write("config", m_json);
+        MHFileManager.Write((Application.platform == RuntimePlatform.Android ? "Output/" : "Launcher/Output/") + m_strWarningType, m_json);   // 읽어 온 센서 파일에 저장
     }
 
     public int GetValueInt(string key)

@@ -94,6 +94,11 @@ public class InputFieldTests : WorldTest
         Assert.Equal("하낙ㄱ 화 호나 가ㅏ 아ㄸ", field.text); // ㄸ is no final
         Type(field, "ㅏ");
         Assert.EndsWith(" 아따", field.text);
+
+        // the returned (cleared) text doesn't come back with the next key
+        Assert.EndsWith(" 아따", field.ReturnInputText());
+        Type(field, "ㅏ");
+        Assert.Equal("ㅏ", field.text);
     }
 
     // 7: several jamo in one InputText call (as OnlineInputField.SetText passes them) compose after the text before

@@ -58,6 +58,7 @@ public class CustomInputField : MonoBehaviour
     public void Clear()
     {
         _buffer = string.Empty;
+        bufferCho = bufferJung = bufferJong = composedText = "";   // 조합 중인 글자도 비운다
         UpdateRenderedText();
         RefreshPlaceholder();
     }

@@ -118,6 +118,11 @@ public class PagesTests : WorldTest
         {
             Key("U");
             Assert.True(DialogSelects("UI_Result/Target_Check"));
+            int checks = 0;
+            Part("UI_Result/Target_Check").GetComponent<Button>().onClick.AddListener(() => checks++);
+            Key("S");
+            Steps(0.2f);
+            Assert.Equal(1, checks);
             Key("D");
             Assert.True(DialogSelects("UI_Result/Btn_Retry"));
             Key("L");
@@ -198,7 +203,7 @@ public class PagesTests : WorldTest
     }
 
     // 10: the page fades in and grows while its character slides in (DOTween), then steps through its stages with localized
-    //     status text and progress; asked to hide (which it reports at once) once shown long enough, it goes to 100 % and fades out
+    //     status text and progress; asked to hide once shown long enough, it goes to 100 % and fades out, then reports it
     [Fact]
     public void LoadingPageShowsStepsAndHides()
     {
@@ -227,7 +232,7 @@ public class PagesTests : WorldTest
         Assert.Equal(new Vector2(260, -60), character.anchoredPosition);
 
         scene.Loading.Hide();
-        Assert.Equal(1, hidden);
+        Assert.Equal(0, hidden);
         Steps(0.4f);
         Assert.Equal("Connected!", Loading("StatusText").text);
         Assert.Equal("100%", Loading("ProgressText").text);

@@ -333,6 +333,9 @@ public class Dialog_Page : MonoBehaviour
                 case SELECTTAB.SELECTTAB_Retry:
                     Button_TryAgain();
                     break;
+                case SELECTTAB.SELECTTAB_Target_Check:
+                    StartCoroutine(Singleton<IEnumerators>.Instance.DelayButtonOnClick(Btn_TargetCheck));
+                    break;
             }
         }
         MoveSelectTab();

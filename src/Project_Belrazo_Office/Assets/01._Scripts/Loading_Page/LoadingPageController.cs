@@ -125,6 +125,9 @@ public class LoadingPageController : MonoBehaviour
     /// </summary>
     public void Show()
     {
+        // 숨기는 중에는 아직 활성 상태라 OnEnable 이 오지 않으니 직접 다시 표시
+        if (gameObject.activeSelf && (hideRequested || currentStage == LoadingStage.Complete))
+            ShowInternal();
         gameObject.SetActive(true);
     }
 
@@ -137,6 +140,7 @@ public class LoadingPageController : MonoBehaviour
         currentStage = LoadingStage.Initializing;
         currentProgress = 0f;
         targetProgress = stageProgress[(int)currentStage];
+        UpdateStatusText(currentStage);
 
         animationCoroutine = StartCoroutine(ShowAnimation());
     }
@@ -146,11 +150,10 @@ public class LoadingPageController : MonoBehaviour
     /// </summary>
     public void Hide()
     {
-        OnHideComplete?.Invoke();
-
         if (!isShowing)
         {
             gameObject.SetActive(false);
+            OnHideComplete?.Invoke();
             return;
         }
 
@@ -495,12 +498,14 @@ public class LoadingPageController : MonoBehaviour
         {
             progressSlider.value = 0f;
         }
+        UpdateProgressText(0f);
         if (loadingContent != null)
         {
             loadingContent.transform.localScale = Vector3.one;
         }
 
         gameObject.SetActive(false);
+        OnHideComplete?.Invoke();
     }
 
     #region Public Properties

@@ -25,6 +25,9 @@ public class CustomInputModule : StandaloneInputModule
         {
             if (!usedEvent)
                 usedEvent |= SendMoveEventToSelectedObject();
+
+            if (!usedEvent)
+                SendSubmitEventToSelectedObject();
         }
     }
 

@@ -169,9 +169,14 @@ public class Define : MonoBehaviour
             Debug.Log("MOUSE CLICK OBJECT NAME : " + hittest.collider.gameObject.name);
             if (hittest.collider.name.Contains("ignore"))
             {
-                RaycastHit[] Hits = new RaycastHit[2];
-                Physics.RaycastNonAlloc(ray, Hits);
-                hittest = Hits[0];
+                // 결과는 거리순이 아니다: ignore 가 아닌 것 중 가장 가까운 것
+                RaycastHit[] Hits = Physics.RaycastAll(ray);
+                hittest = new RaycastHit();
+                foreach (RaycastHit hit in Hits)
+                {
+                    if (!hit.collider.name.Contains("ignore") && (hittest.collider == null || hit.distance < hittest.distance))
+                        hittest = hit;
+                }
             }
         }
         return hittest;
@@ -183,7 +188,7 @@ public class Define : MonoBehaviour
     {
         Img_ButtonSelect.transform.eulerAngles = Btn_Obj.transform.eulerAngles;
         Img_ButtonSelect.transform.position = Btn_Obj.transform.position;
-        Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition = new Vector2(Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.x - fWidth / 2f, Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.y + fWidth / 2f);
+        Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition = new Vector2(Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.x - fWidth / 2f, Img_ButtonSelect.GetComponent<RectTransform>().transform.localPosition.y + fHeight / 2f);
         Img_ButtonSelect.GetComponent<RectTransform>().transform.localScale = Btn_Obj.GetComponent<RectTransform>().transform.localScale;
         Img_ButtonSelect.GetComponent<RectTransform>().sizeDelta = new Vector2(Btn_Obj.GetComponent<RectTransform>().sizeDelta.x + fWidth, Btn_Obj.GetComponent<RectTransform>().sizeDelta.y + fHeight);
 

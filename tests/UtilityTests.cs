@@ -159,6 +159,11 @@ public class UtilityTests : WorldTest
         Assert.InRange(image.color.a, 0.01f, 0.5f);
         StepUntil(() => image.color.a == 1f);
 
+        // a one-second fade at 60 frames a second lasts a second, not a frame for each 1/255 of alpha
+        co.StartCoroutine(co.FadeINCoroutine(page, 1f));
+        Steps(1.05f, 1 / 60f);
+        Assert.Equal(1f, image.color.a);
+
         var objects = new GameObject[4];
         var images = new Image[4];
         for (int i = 0; i < 4; i++)
@@ -184,6 +189,20 @@ public class UtilityTests : WorldTest
         EngineHost.Step(0.05f);
         var again = Singleton<IEnumerators>.Instance;
         Assert.True(again != null && again != placed);
+    }
+
+    // 21: off Windows there is no raw input to ask: the toggler shows the on-screen keyboard
+    [Fact]
+    public void KeyboardTogglerShowsTheKeyboardOffWindows()
+    {
+        Application.platform = RuntimePlatform.Android;
+        var keyboard = new GameObject("Keyboard");
+        keyboard.SetActive(false);
+        var toggler = new GameObject("Toggler");
+        toggler.SetActive(false);
+        InputFieldTests.Set(toggler.AddComponent<OnscreenKeyboardToggler>(), "keyboardContainer", keyboard);
+        toggler.SetActive(true);
+        Assert.True(keyboard.activeSelf);
     }
 
     // 26: DelayButtonOnClick clicks 0.2 s later, and never a button that isn't interactable

@@ -185,6 +185,7 @@ namespace UnityEngine
     {
         public Collider collider { get; set; }
         public Vector3 point { get; set; }
+        public float distance { get; set; }
     }
     public struct RaycastHit2D
     {
@@ -195,7 +196,7 @@ namespace UnityEngine
     public static class Physics
     {
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) => 0;
+        public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
     }
     public static class Physics2D
     {

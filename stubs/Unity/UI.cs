@@ -218,6 +218,7 @@ namespace UnityEngine.EventSystems
         }
         protected bool SendUpdateEventToSelectedObject() => false;
         protected bool SendMoveEventToSelectedObject() => false;
+        protected bool SendSubmitEventToSelectedObject() => false;
         /// <summary>The left button at Input.mousePosition, as a pointer with id -1.</summary>
         protected void ProcessMouseEvent() =>
             ProcessTouchPress(Pointer(-1, out _, input.mousePosition), input.GetMouseButtonDown(0), input.GetMouseButtonUp(0));

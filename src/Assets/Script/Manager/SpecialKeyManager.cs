@@ -76,7 +76,9 @@ public class OnscreenKeyboardToggler : MonoBehaviour
             return;
         }
 
-        bool realHardwareKeyboard = WindowsHasRealHardwareKeyboard();
+        // Raw Input(user32) 은 Windows 에만 있다: 다른 플랫폼은 on-screen 키보드를 보인다
+        bool realHardwareKeyboard = (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
+                                    && WindowsHasRealHardwareKeyboard();
         keyboardContainer.SetActive(!realHardwareKeyboard);
       
         Debug.Log($"[OKT][Windows] realHardwareKeyboard={realHardwareKeyboard} → OnScreen.SetActive({!realHardwareKeyboard})");

@@ -16,7 +16,7 @@ public class IEnumerators : Singleton<IEnumerators>
     // 로딩화면 페이드인
     public IEnumerator FadeINCoroutine(GameObject Obj, float fSeconds)
     {
-        float fFade = 0.003921569f / fSeconds;
+        float fFade = 1f / fSeconds;   // 초당 알파 변화량
         if (Obj == null)
             yield break;
 
@@ -27,12 +27,12 @@ public class IEnumerators : Singleton<IEnumerators>
 
         while (true)
         {
-            yield return new WaitForSeconds(fFade);
+            yield return null;
 
             if (Obj == null)
                 yield break;
 
-            color.a += fFade;
+            color.a += fFade * Time.deltaTime;
             Obj.transform.GetComponent<Image>().color = (Color)color;
             if (1f <= color.a)
                 break;
@@ -45,18 +45,18 @@ public class IEnumerators : Singleton<IEnumerators>
     //로딩화면 페이드아웃
     public IEnumerator FadeOutCoroutine(GameObject Obj, float fSeconds, bool bDestroy = true)
     {
-        float fFade = 0.003921569f / fSeconds;
+        float fFade = 1f / fSeconds;   // 초당 알파 변화량
 
         Color color;
         while (true)
         {
-            yield return new WaitForSeconds(fFade);
+            yield return null;
 
             if (Obj == null)
                 yield break;
 
             color = Obj.transform.GetComponent<Image>().color;
-            color.a -= fFade;
+            color.a -= fFade * Time.deltaTime;
             Obj.transform.GetComponent<Image>().color = (Color)color;
             if (0f >= color.a)
                 break;
@@ -76,18 +76,18 @@ public class IEnumerators : Singleton<IEnumerators>
     //로딩화면 페이드아웃
     public IEnumerator FadeOutChildCoroutine(GameObject Obj, float fSeconds, bool bDestroy = true)
     {
-        float fFade = 0.003921569f / fSeconds;
+        float fFade = 1f / fSeconds;   // 초당 알파 변화량
 
         Color color;
         while (true)
         {
-            yield return new WaitForSeconds(fFade);
+            yield return null;
 
             if (Obj == null)
                 yield break;
 
             color = Obj.transform.GetChild(0).GetComponent<Image>().color;
-            color.a -= fFade;
+            color.a -= fFade * Time.deltaTime;
             Obj.transform.GetChild(0).GetComponent<Image>().color = (Color)color;
             if (0f >= color.a)
                 break;

@@ -120,7 +120,7 @@ public class SocketIOManager : MonoBehaviour
         var wsUrl = serverUrl.Replace("http://", "ws://").Replace("https://", "wss://");
         var url = wsUrl + "/socket.io/?EIO=3&transport=websocket";
 
-        webSocket = new WebSocketConnection();
+        var connection = webSocket = new WebSocketConnection();
         bool connected = false;
         bool connectionAttemptDone = false;
 
@@ -145,7 +145,12 @@ public class SocketIOManager : MonoBehaviour
                 Debug.LogError($"[SOCKET] Error: {error}");
                 connectionAttemptDone = true;  // Connection attempt finished with error
             },
-            onClose: () => HandleDisconnect()
+            onClose: () =>
+            {
+                // A socket closed by a newer connection attempt no longer speaks for this manager
+                if (webSocket == connection)
+                    HandleDisconnect();
+            }
         ));
 
         // Wait for connection to established (with timeout)
@@ -172,6 +177,9 @@ public class SocketIOManager : MonoBehaviour
 
         if (!isNamespaceConnected)
         {
+            // Close the open socket, so that a late namespace reply cannot mark it connected
+            webSocket?.Close();
+            webSocket = null;
             HandleDisconnect();
         }
     }
@@ -214,6 +222,13 @@ public class SocketIOManager : MonoBehaviour
 
         ConnectionState = OnlineDefine.ConnectionState.Disconnected;
         isNamespaceConnected = false;
+
+        // Requests still waiting for their ack fail (as Emit fails them when not connected)
+        var unanswered = new List<Action<Dictionary<string, object>>>(pendingCallbacks.Values);
+        pendingCallbacks.Clear();
+        foreach (var callback in unanswered)
+            callback?.Invoke(null);
+
         OnDisconnected?.Invoke();
 
         // Don't reconnect if server is shutting down
@@ -252,16 +267,8 @@ public class SocketIOManager : MonoBehaviour
             isInitialConnection = false; // Mark as reconnection attempt
             yield return ConnectRoutine();
             
-            // Check if reconnection failed
-            if (ConnectionState != OnlineDefine.ConnectionState.Connected)
-            {
-                if (reconnectAttempts >= maxReconnectAttempts)
-                {
-                    // Max attempts reached, notify user
-                    StartCoroutine(CheckConnectionErrorAndNotify(isInitial: false));
-                }
-            }
-            else
+            // A failed attempt has gone through HandleDisconnect, which tries again or, after the last, notifies the user
+            if (ConnectionState == OnlineDefine.ConnectionState.Connected)
             {
                 // Reconnection successful, reset counter
                 reconnectAttempts = 0;

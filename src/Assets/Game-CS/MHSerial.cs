@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Text;
 using System.IO.Ports;
 using System;
 using System.Threading;

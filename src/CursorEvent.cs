@@ -115,10 +115,10 @@ public class CursorEvent : MonoBehaviour
                 cursor = img;
             }
 
-            if (mainCam == null || mainCam == null || !mainCam)
+            if (mainCam == null)
             {
                 mainCam = Camera.main;
-                if(mainCam == null || mainCam == null || !mainCam)
+                if(mainCam == null)
                 return;
             }
 

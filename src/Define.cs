@@ -82,7 +82,7 @@ public class Define : MonoBehaviour
     }
 
     private const int iGameLabel = 101;
-    public static readonly string strRankDataPath_0_5m = string.Format("Output" + "/RankData_Game" + iGameLabel.ToString() + "_0_5m");
+    public static readonly string strRankDataPath_0_5m = "Output/RankData_Game" + iGameLabel + "_0_5m";
 
     public static List<ShooterData> ShooterList_0_5m = new List<ShooterData>();
     public static ShooterData shooterData;

@@ -542,14 +542,14 @@ public class Dialog_Page : MonoBehaviour
     {
         Color BGColor = BackGround.GetComponent<Image>().color;
         BGColor.a = 0;
-        BackGround.GetComponent<Image>().color = (Color)BGColor;
+        BackGround.GetComponent<Image>().color = BGColor;
         yield return new WaitForSecondsRealtime(.8f);
 
-        while (BGColor.a < (float)56 / (float)255)
+        while (BGColor.a < 56f / 255f)
         {
             yield return new WaitForSecondsRealtime(.01f);
-            BGColor.a += ((float)3 / (float)255);
-            BackGround.GetComponent<Image>().color = (Color)BGColor;
+            BGColor.a += 3f / 255f;
+            BackGround.GetComponent<Image>().color = BGColor;
         }
         yield return new WaitForSecondsRealtime(.5f);
         End();

@@ -23,7 +23,7 @@ public class ChatMessageItem : MonoBehaviour
                 timeString = time.ToString("yyyy-MM-dd HH:mm");
             }
 
-            timeText.text = $"{timeString}";
+            timeText.text = timeString;
         }
         // 닉네임 표시
         if (nameText != null)

@@ -391,11 +391,7 @@ public class MHFileManager
 
     static string LoadStreamingAssetsPath(string file)
     {
-        string Path = string.Empty;
-        {
-            Path = string.Format("{0}/StreamingAssets/{1}", Application.dataPath, file);
-        }
-        return Path;
+        return string.Format("{0}/StreamingAssets/{1}", Application.dataPath, file);
     }
 
     public static JsonObject ReadConfig()

@@ -14,7 +14,7 @@ public class Warning : SingletonA<Warning>
 
     private Warning()
     {
-        if ((JsonObjectCollection)Config.Instance.m_json == null) return;
+        if (Config.Instance.m_json == null) return;
 
         m_strWarningType = SingletonA<Config>.Instance.GetValueString("warningtype");
         int nMoSize = SingletonA<Config>.Instance.GetValueInt("nMoSize");

@@ -22,7 +22,7 @@ public class IEnumerators : Singleton<IEnumerators>
 
         Color color = Obj.transform.GetComponent<Image>().color;
         color.a = 0f;
-        Obj.transform.GetComponent<Image>().color = (Color)color;
+        Obj.transform.GetComponent<Image>().color = color;
         Obj.gameObject.SetActive(true);
 
         while (true)
@@ -33,12 +33,12 @@ public class IEnumerators : Singleton<IEnumerators>
                 yield break;
 
             color.a += fFade * Time.deltaTime;
-            Obj.transform.GetComponent<Image>().color = (Color)color;
+            Obj.transform.GetComponent<Image>().color = color;
             if (1f <= color.a)
                 break;
         }
         color.a = 1f;
-        Obj.transform.GetComponent<Image>().color = (Color)color;
+        Obj.transform.GetComponent<Image>().color = color;
 
     }
 
@@ -57,7 +57,7 @@ public class IEnumerators : Singleton<IEnumerators>
 
             color = Obj.transform.GetComponent<Image>().color;
             color.a -= fFade * Time.deltaTime;
-            Obj.transform.GetComponent<Image>().color = (Color)color;
+            Obj.transform.GetComponent<Image>().color = color;
             if (0f >= color.a)
                 break;
         }
@@ -69,7 +69,7 @@ public class IEnumerators : Singleton<IEnumerators>
         else
         {
             color.a = 1f;
-            Obj.transform.GetComponent<Image>().color = (Color)color;
+            Obj.transform.GetComponent<Image>().color = color;
             Obj.SetActive(false); //파괴 할꺼 아니면 setactive(false)..
         }
     }
@@ -88,7 +88,7 @@ public class IEnumerators : Singleton<IEnumerators>
 
             color = Obj.transform.GetChild(0).GetComponent<Image>().color;
             color.a -= fFade * Time.deltaTime;
-            Obj.transform.GetChild(0).GetComponent<Image>().color = (Color)color;
+            Obj.transform.GetChild(0).GetComponent<Image>().color = color;
             if (0f >= color.a)
                 break;
         }
@@ -100,7 +100,7 @@ public class IEnumerators : Singleton<IEnumerators>
         else
         {
             color.a = 1f;
-            Obj.transform.GetChild(0).GetComponent<Image>().color = (Color)color;
+            Obj.transform.GetChild(0).GetComponent<Image>().color = color;
             Obj.SetActive(false); //파괴 할꺼 아니면 setactive(false)..
         }
     }

@@ -591,7 +591,7 @@ public class SocketIOManager : MonoBehaviour
                             {
                                 var playerId = Convert.ToInt32(msgDict["playerId"]);
                                 var playerName = msgDict.TryGetValue("playerName", out var name) ? name.ToString() : "";
-                                var message = msgDict.TryGetValue("message", out var message2) ? message2.ToString() : "";
+                                var message = msgDict.TryGetValue("message", out var msg) ? msg.ToString() : "";
                                 var timestamp = msgDict.TryGetValue("timestamp", out var ts) ? Convert.ToInt64(ts) : 0;
 
                                 OnChatMessageReceived?.Invoke(playerId, playerName, message, timestamp);
@@ -670,8 +670,8 @@ public class SocketIOManager : MonoBehaviour
             { "clientTime", clientTime }
         }, response =>
         {
-            long serverTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            float latency = (serverTime - clientTime) / 2f;
+            long responseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            float latency = (responseTime - clientTime) / 2f;
             callback?.Invoke(latency);
         });
     }

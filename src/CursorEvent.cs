@@ -20,7 +20,7 @@ public class CursorEvent : MonoBehaviour
 
     [Header("이전 프레임 마우스 위치")]
     [System.NonSerialized]
-    public Vector3 preMousePos = new Vector3(0f, 0f, 0f);
+    public Vector3 preMousePos = Vector3.zero;
     float fCursorTime = 0f;
     private Camera mainCam;
     private bool isTouching = false;

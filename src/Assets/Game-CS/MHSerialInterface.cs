@@ -227,18 +227,18 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
             if (msg.Contains("DEV"))
             {
                 serial.nCheckPort = 1;
-                serial.nId = 1;
+                serial.nId = (int)ENUM_SERIAL_TYPE.Sensor;
                 strSensorName = serial.strPortName;
                 if (!bIsSeriaPort)
                 {
-                    SendData(1, "S\n");
+                    SendData((int)ENUM_SERIAL_TYPE.Sensor, "S\n");
                 }
                 Debug.LogError("OnRecv sensor");
             }
             else if (msg.Contains("ARCADE"))
             {
                 serial.nCheckPort = 1;
-                serial.nId = 2;
+                serial.nId = (int)ENUM_SERIAL_TYPE.Keypad;
                 strArcadeName = serial.strPortName;
                 Debug.LogError("OnRecv keypad");
             }
@@ -248,7 +248,7 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
                 Debug.LogError("OnRecv fail : " + msg);
             }
         }
-        else if (1 == serial.nId)
+        else if ((int)ENUM_SERIAL_TYPE.Sensor == serial.nId)
         {
             var json = MHSerialMsgSensor.Validate(msg);
             if (null == json)
@@ -297,7 +297,7 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
             }
             MHLogManager.AddLog(msg);
         }
-        else if (2 == serial.nId)
+        else if ((int)ENUM_SERIAL_TYPE.Keypad == serial.nId)
         {
             msg = MHSerialMsgKeypad.Validate(msg);
             if (null == msg)
@@ -315,7 +315,7 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
 
     public void OnRecv(string msg, int serial)
     {
-        if (1 == serial)
+        if ((int)ENUM_SERIAL_TYPE.Sensor == serial)
         {
             var json = MHSerialMsgSensor.Validate(msg);
             if (null == json)
@@ -365,7 +365,7 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
             }
             MHLogManager.AddLog(msg);
         }
-        else if (2 == serial)
+        else if ((int)ENUM_SERIAL_TYPE.Keypad == serial)
         {
             msg = MHSerialMsgKeypad.Validate(msg);
             if (null == msg)
@@ -418,11 +418,11 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
 
     public void SendData( int i, string data )
     {
-        if (1 == i)
+        if ((int)ENUM_SERIAL_TYPE.Sensor == i)
         {
             m_serial.Write(strSensorName, data);
         }
-        else if (2 == i)
+        else if ((int)ENUM_SERIAL_TYPE.Keypad == i)
         {
             m_serial.Write(strArcadeName, data);
         }
@@ -438,7 +438,7 @@ public class MHSerialInterface : Singleton<MHSerialInterface>
         {
             if (strArcadeName != null)
             {
-                SendData(2, "{Q}\n");
+                SendData((int)ENUM_SERIAL_TYPE.Keypad, "{Q}\n");
             }
             yield return wait;
         }

@@ -32,7 +32,7 @@ public class Game_Mgr : MonoBehaviour
     [System.NonSerialized]
     public Vector3 preMousePos = Vector3.zero;
     [System.NonSerialized]
-    public Vector3 vecOriginScale = new Vector3(1f, 1f, 1f);
+    public Vector3 vecOriginScale = Vector3.one;
     //▲ 공유 변수 모음 End
 
     private bool bIsInstallBootCheck = false;

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using Stage = LoadingPageController.LoadingStage;
 
-/// <summary>Jobs 8-10 in the cabinet's scene: the dialog page, the slide menu and the loading page. The game's page 3, which
+/// <summary>The dialog page, the slide menu and the loading page in the cabinet's scene. The game's page 3, which
 /// opens the dialog (Define.DialogStart), starts the slide menu, sets Define.bBtnReadyActive once its target is checked, and
 /// the slide menu's animation clip (its events) are no part of the project: the tests do their part.</summary>
 public class PagesTests : WorldTest
